@@ -1,0 +1,40 @@
+using System;
+
+
+namespace FMLayoutLens_Core
+{
+	class FMLL_CSSScanner
+	{
+
+		
+		public static string scanString(string cssCode, string startTag, string endTag)
+		{
+		    // If endTag is missing after startTag, IndexOf returns -1 and Substring throws.
+		    if (cssCode.IndexOf(startTag) != -1)
+		    {
+				 int index1 = (cssCode.IndexOf(startTag))+startTag.Length;
+				 int index2 = (cssCode.IndexOf(endTag, index1));
+				 return cssCode.Substring(index1, index2 - index1);
+			 } else {
+			 	return "";
+			 }
+
+
+		}
+
+		/// <summary>
+		/// Counts semicolons, so a final property without one is not counted.
+		/// </summary>
+		public static int countCSSPropertiesInString(string theString)
+		{
+			int count = 0;
+			foreach(var c in theString) {
+		        if (c == ';') { 
+		        	count++;
+		        }
+
+		    }
+		    return count;
+		}
+	}
+}
