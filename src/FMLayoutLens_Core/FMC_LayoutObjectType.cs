@@ -1,0 +1,41 @@
+namespace FMLayoutLens_Core
+{
+	public enum FMC_LayoutObjectType
+	{
+		UNDEFINED,
+		Text,
+		Line,
+		Rect,
+		RRect,
+		Oval,
+		Graphic,
+		Field,
+		EditBox,
+		DropDownList,
+		PopupMenu,
+		CheckboxSet,
+		RadioButtonSet,
+		DropDownCalendar,
+		ConcealedEditBox,
+		Button,
+		GroupButton,
+		Group,
+		PopoverButton,
+		Popover,
+		ButtonBar,
+		CardButton,
+		ExternalButton,
+		TabControl,
+		TabPanel,
+		SlideControl,
+		SlidePanel,
+		Portal,
+		Chart,
+		WebViewer,
+		TextRuler,
+		Part,
+		TitleHeaderPart,
+		HeaderPart,
+		BodyPart
+	}
+}
