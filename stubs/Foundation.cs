@@ -195,7 +195,10 @@ namespace Foundation
 
 	public class NSUserDefaults : NSObject
 	{
-		public static NSUserDefaults StandardUserDefaults { get; } = new NSUserDefaults();
+		public static NSUserDefaults StandardUserDefaults { get; private set; } = new NSUserDefaults();
+
+		/// <summary>Drops the registered fallback values, as a new start of the program does.</summary>
+		public static void ResetStandardUserDefaults() { StandardUserDefaults = new NSUserDefaults(); }
 
 		readonly Dictionary<string, object> registered = new Dictionary<string, object>();
 		readonly object fileLock = new object();

@@ -14,6 +14,7 @@ namespace FMLayoutLens.Tests
 		{
 			var preferences = Path.Combine(Page.Home, "Library", "Preferences", "FMLayoutLens.plist");
 			File.Delete(preferences);
+			NSUserDefaults.ResetStandardUserDefaults();
 
 			Settings.PrepPreferencesAsNecessary();
 
