@@ -77,6 +77,15 @@ namespace FMLayoutLens
 				Settings.PreferenceUpdate_FontSize(Convert.ToInt32(jsMessage.parameters));
 				broadcaster.windowFontSizeChange(Settings.FontSize);
 				break;
+			case "versionsGet":
+				processor.GetAutoUpdateVersions();
+				break;
+			case "versionDownload":
+				processor.DownloadUpdateVersion(jsMessage.parameters);
+				break;
+			case "versionInstall":
+				processor.ActuallyPerformInstall(jsMessage.parameters);
+				break;
 			default:
 				broadcaster.InvalidMessageSentToBackEnd(body);
 				break;

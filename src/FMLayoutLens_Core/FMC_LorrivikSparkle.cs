@@ -21,7 +21,7 @@ namespace FMLayoutLens_Core
 
     class FMC_LorrivikSparkle
     {
-        string appcastURL = "https://updates.vendor.example/fmlayoutlens/mac/FMLayoutLens_Appcast.xml";
+        string appcastURL = Environment.GetEnvironmentVariable("FMLAYOUTLENS_APPCAST_URL") ?? "https://updates.vendor.example/fmlayoutlens/mac/FMLayoutLens_Appcast.xml";
 
         public async Task<List<FMC_SparkleVersion>> checkForUpdates(bool silent = true)
         {           
@@ -37,7 +37,7 @@ namespace FMLayoutLens_Core
         {
             try
             {
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Ssl3 | SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
 
                 XmlDocument doc = new XmlDocument();
                 doc.XmlResolver = null;
