@@ -86,6 +86,21 @@ namespace FMLayoutLens
 			case "versionInstall":
 				processor.ActuallyPerformInstall(jsMessage.parameters);
 				break;
+			case "registrationInformation":
+				processor.RegistrationInformation();
+				break;
+			case "licenseActivate":
+				processor.ActivateLicense(jsMessage.parameters);
+				break;
+			case "licenseDeactivate":
+				processor.DeactivateLicense(jsMessage.parameters);
+				break;
+			case "trialActivate":
+				processor.ActivateTrial();
+				break;
+			case "activationsSearch":
+				processor.SearchActivations();
+				break;
 			default:
 				broadcaster.InvalidMessageSentToBackEnd(body);
 				break;

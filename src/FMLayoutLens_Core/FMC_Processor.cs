@@ -610,5 +610,159 @@ namespace FMLayoutLens_Core {
 
 			return didUpdate;
 		}
+
+		// MARK: - Registration Functions
+
+
+		public bool RegistrationInformation()
+		{
+			FMC_Log.WriteLine("RegistrationInformation");
+
+			var fileController = new FMC_RegistrationFileController();
+			var rows = fileController.retrieveRowsForVersion(FMC_InfoPListReader.getVersionNumber());
+			string json = JsonConvert.SerializeObject(rows, Formatting.None);
+
+			ProgressEventHandler(this, new FMC_ProgressEventArgs (FMC_ProgressEvent.RegistrationInformationBroadcast, null, json, -1));
+
+			FMC_Log.WriteLine("RegistrationInformation - Complete");
+
+			return true;
+		}
+
+
+		public async Task<bool> ActivateLicense(string license)
+		{
+			FMC_Log.WriteLine("ActivateLicense");
+
+			try {
+				var api = new FMC_RegistrationAPIPerformer();
+				var fileController = new FMC_RegistrationFileController();
+				var licenseInfo = await api.checkLicense(license);
+
+				// The support period must reach past this version's release.
+				if (licenseInfo.isExpired != 0 || !FMC_InfoPListReader.supportExpirationDateStringAfterReleaseDate(licenseInfo.dateExpires)) {
+					throw new APIError_ExpiredLicense();
+				}
+				if (licenseInfo.activationsAvailable <= 0) {
+					throw new APIError_NoAvailableActivations();
+				}
+
+				await api.activateLicense(license, fileController.machineIdentifer);
+				fileController.addEntryToFile(FMC_InfoPListReader.getVersionNumber(), "FULL", licenseInfo.dateCreated, licenseInfo.dateExpires, license);
+				RegistrationInformation();
+			}
+			catch (Exception error) {
+				BroadcastRegistrationError(error);
+				return false;
+			}
+
+			FMC_Log.WriteLine("ActivateLicense - Complete");
+
+			return true;
+		}
+
+
+		public async Task<bool> DeactivateLicense(string license)
+		{
+			FMC_Log.WriteLine("DeactivateLicense");
+
+			try {
+				var api = new FMC_RegistrationAPIPerformer();
+				var fileController = new FMC_RegistrationFileController();
+
+				await api.deactivateLicense(license, fileController.machineIdentifer);
+				fileController.wipeLocalRegistrationFile();
+				RegistrationInformation();
+			}
+			catch (Exception error) {
+				BroadcastRegistrationError(error);
+				return false;
+			}
+
+			FMC_Log.WriteLine("DeactivateLicense - Complete");
+
+			return true;
+		}
+
+
+		public async Task<bool> ActivateTrial()
+		{
+			FMC_Log.WriteLine("ActivateTrial");
+
+			try {
+				var api = new FMC_RegistrationAPIPerformer();
+				var fileController = new FMC_RegistrationFileController();
+				var trialInfo = await api.activateTrial(fileController.machineIdentifer);
+
+				fileController.addEntryToFile(FMC_InfoPListReader.getVersionNumber(), "TRIAL", trialInfo.dateCreated, trialInfo.dateExpires, trialInfo.license);
+				RegistrationInformation();
+			}
+			catch (Exception error) {
+				BroadcastRegistrationError(error);
+				return false;
+			}
+
+			FMC_Log.WriteLine("ActivateTrial - Complete");
+
+			return true;
+		}
+
+
+		public async Task<bool> SearchActivations()
+		{
+			FMC_Log.WriteLine("SearchActivations");
+
+			var api = new FMC_RegistrationAPIPerformer();
+			var fileController = new FMC_RegistrationFileController();
+			var result = await api.searchActivations(fileController.machineIdentifer);
+
+			if (result.status != null) {
+				ProgressEventHandler(this, new FMC_ProgressEventArgs (FMC_ProgressEvent.RegistrationErrorMessage, result.status, null, -1));
+				return false;
+			}
+
+			string json = JsonConvert.SerializeObject(result.collection, Formatting.None);
+			ProgressEventHandler(this, new FMC_ProgressEventArgs (FMC_ProgressEvent.RegistrationInformationBroadcast, null, json, -1));
+
+			FMC_Log.WriteLine("SearchActivations - Complete");
+
+			return true;
+		}
+
+
+		/// <summary>
+		/// The page shows a registration failure by its alert key.
+		/// </summary>
+		void BroadcastRegistrationError(Exception error)
+		{
+			string alertKey;
+
+			switch (error) {
+			case APIError_Message message:
+				alertKey = message.Message;
+				break;
+			case APIError_InvalidLicense _:
+				alertKey = "___INVALID_LICENSE___";
+				break;
+			case APIError_ExpiredLicense _:
+				alertKey = "___EXPIRED_LICENSE___";
+				break;
+			case APIError_NoAvailableActivations _:
+				alertKey = "___NO_AVAILABLE_ACTIVATIONS___";
+				break;
+			case APIError_MissingPage _:
+				alertKey = "___MISSING_PAGE___";
+				break;
+			case APIError_InternetOffline _:
+				alertKey = "___INTERNET_OFFLINE___";
+				break;
+			default:
+				alertKey = error.Message;
+				break;
+			}
+
+			FMC_Log.WriteLine("Registration error - " + alertKey);
+			ProgressEventHandler(this, new FMC_ProgressEventArgs (FMC_ProgressEvent.RegistrationErrorMessage, alertKey, null, -1));
+		}
 	}
 }

@@ -178,6 +178,7 @@ namespace FMLayoutLens_Core
 
                 kAUTHORIZATION_TOKEN_FOR_ZALBEZO_API = "YOUR_API_TOKEN";
             }
+            kBASE_URL_FOR_ZALBEZO_API = Environment.GetEnvironmentVariable("FMLAYOUTLENS_LICENSING_URL") ?? kBASE_URL_FOR_ZALBEZO_API;
         }
 
 

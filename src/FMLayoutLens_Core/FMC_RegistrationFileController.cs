@@ -147,7 +147,7 @@ namespace FMLayoutLens_Core
                         ,{ "type", type }
                         ,{ "startDate", startDate }
                         ,{ "endDate", endDate }
-                        ,{ "key", calculatedKey }
+                        ,{ "key", key }
                         ,{ "license", license }
 
                     };

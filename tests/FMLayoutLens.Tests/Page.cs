@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using AppKit;
@@ -29,10 +30,16 @@ namespace FMLayoutLens.Tests
 			Home = Path.Combine(Path.GetTempPath(), "fmlayoutlens-tests-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Home);
 			Environment.SetEnvironmentVariable("HOME", Home);
+			// The native stand-in reads the process environment, which SetEnvironmentVariable leaves alone.
+			setenv("HOME", Home, 1);
+			AppDomain.CurrentDomain.ProcessExit += (sender, e) => Directory.Delete(Home, true);
 			NSApplication.Init();
 			synchronizedOutput = TextWriter.Synchronized(output);
 			Console.SetOut(synchronizedOutput);
 		}
+
+		[DllImport("libc")]
+		static extern int setenv(string name, string value, int overwrite);
 
 		public static string LayoutXml => File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Data", "Layout.xml"));
 

@@ -49,8 +49,18 @@ namespace FMLayoutLens.Tests
 
 		public void Dispose()
 		{
-			process.Kill();
-			process.WaitForExit();
+			if (!process.HasExited) {
+				process.Kill();
+				process.WaitForExit();
+			}
+		}
+	}
+
+	public class LicensingServer : StandInServer
+	{
+		public LicensingServer() : base("licensing_server.py", 8632)
+		{
+			Environment.SetEnvironmentVariable("FMLAYOUTLENS_LICENSING_URL", "http://127.0.0.1:8632/api/v1/licensing/actions");
 		}
 	}
 
