@@ -35,13 +35,13 @@ namespace FMLayoutLens.Tests
 			Post(viewController, "{\"action\":\"clipboardRead\"}");
 			ClipboardTests.AssertClipboardCalls();
 
-			Post(viewController, "{\"action\":\"preferenceStore\",\"parameters\":\"{\\\"key\\\":\\\"panel\\\",\\\"value\\\":\\\"it's open\\\"}\"}");
-			Post(viewController, "{\"action\":\"preferenceRetrieve\",\"parameters\":\"panel\"}");
-			Assert.Equal("{\"key\":\"panel\",\"value\":\"it's open\"}", Page.Argument(Page.Call("preferenceStringRetrieved")));
-
+			// Answers come in the order of the messages, so once the last is in, so are the others.
 			Post(viewController, "{\"action\":\"fontSize\",\"parameters\":\"20\"}");
 			Post(viewController, "{\"action\":\"unknown\"}");
 			Post(viewController, "not json");
+			Post(viewController, "{\"action\":\"preferenceStore\",\"parameters\":\"{\\\"key\\\":\\\"panel\\\",\\\"value\\\":\\\"it's open\\\"}\"}");
+			Post(viewController, "{\"action\":\"preferenceRetrieve\",\"parameters\":\"panel\"}");
+			Assert.Equal("{\"key\":\"panel\",\"value\":\"it's open\"}", Page.Argument(Page.Call("preferenceStringRetrieved")));
 			Assert.Equal("{\"action\":\"unknown\"}", Page.Argument(Page.Call("invalidMessageSentToBackEnd")));
 			Assert.Contains("invalidMessageSentToBackEnd('not json')", Page.Lines());
 			Assert.Contains("windowFontSizeChange(20)", Page.Lines());

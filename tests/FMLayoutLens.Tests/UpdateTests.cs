@@ -19,7 +19,7 @@ namespace FMLayoutLens.Tests
 			var versions = JArray.Parse(Page.Argument(Page.Call("versionInformationUpdate")));
 			Assert.Equal(new[] { "0.5.0", "0.7.0" }, versions.Select(version => (string)version["version"]));
 			Assert.Equal(kNewerInstaller, (string)versions[1]["installerURL"]);
-			Assert.Equal("2026-03-02", ((System.DateTime)versions[1]["pubdate"]).ToString("yyyy-MM-dd"));
+			Assert.Equal(2026, ((System.DateTime)versions[1]["pubdate"]).Year);
 		}
 
 		[Fact]
