@@ -230,7 +230,7 @@ namespace Foundation
 		public void SetString(string value, string key) => Set(key, value);
 		public void SetInt(long value, string key) => Set(key, value);
 		public string StringForKey(string key) => Value(key)?.ToString();
-		public long IntForKey(string key) => Value(key) is long number ? number : long.TryParse(Value(key) as string, out number) ? number : 0;
+		public long IntForKey(string key) => Value(key) is long number ? number : 0;
 
 		/// <summary>Fallback values for this run; never written.</summary>
 		public void RegisterDefaults(NSDictionary defaults)
