@@ -17,6 +17,8 @@ namespace FMLayoutLens.Tests
 			processor.ProgressEventHandler += broadcaster.OnProgressEvent;
 			Page.Clear();
 			processor.PopulateClipboardCache_FromClipboard();
+			// The atlas is the last answer; waiting for it keeps this read's calls out of the next test.
+			Page.Call("TextureAtlasToUI");
 			var flat = JArray.Parse(Page.Argument(Page.Call("ClipboardListFlatToUI")));
 
 			var field = flat[0];
