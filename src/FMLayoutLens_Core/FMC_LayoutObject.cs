@@ -300,7 +300,7 @@ namespace FMLayoutLens_Core
 
         public bool? isNonPrinting
         {
-            get { return objectData.dontPrint; }
+            get { return objectData?.dontPrint; }
         }
 
         // data entry for anything but portal

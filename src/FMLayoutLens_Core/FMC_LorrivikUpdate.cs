@@ -109,7 +109,7 @@ namespace FMLayoutLens_Core
         public static long GetFileSize(string filename)
         {
             FileInfo info = new FileInfo(filename);
-            return info.Length;
+            return info.Exists ? info.Length : 0;
         }
 
         private void setupProgressBar()

@@ -413,12 +413,10 @@ namespace FMLayoutLens_Core {
 
 			Console.WriteLine("-- Create SVGs");
 
-			// The returned task is not awaited, so the atlas render below may start before every
-			// svg is set. The body contains no await, so each call runs synchronously within its
-			// partition.
+			// Every svg is set before the atlas render below starts.
 			layoutObjectList_Flat.ParallelForEachAsync(async obj => {
 				obj.svg = FMC_SVGGenerator.GenerateSVG(obj);
-			}, 20);
+			}, 20).Wait();
 
 
 			Console.WriteLine("-- RenderTextureAtlas()");

@@ -9,12 +9,12 @@ namespace FMLayoutLens_Core
 		
 		public static string scanString(string cssCode, string startTag, string endTag)
 		{
-		    // If endTag is missing after startTag, IndexOf returns -1 and Substring throws.
+		    // Without an endTag after startTag, the scan finds nothing.
 		    if (cssCode.IndexOf(startTag) != -1)
 		    {
 				 int index1 = (cssCode.IndexOf(startTag))+startTag.Length;
 				 int index2 = (cssCode.IndexOf(endTag, index1));
-				 return cssCode.Substring(index1, index2 - index1);
+				 return index2 == -1 ? "" : cssCode.Substring(index1, index2 - index1);
 			 } else {
 			 	return "";
 			 }

@@ -107,5 +107,18 @@ namespace FMLayoutLens.Tests
 			Assert.All(top[4].children, panel => Assert.Equal(2, panel.renderDepthSmart_SiblingCount));
 			Assert.Equal(1, groupButtonText.renderDepthSmart_SiblingCount);
 		}
+
+		[Fact]
+		public void AnObjectWithoutObjectDataIsListedWithNullValues()
+		{
+			var json = Newtonsoft.Json.JsonConvert.SerializeObject(new FMC_LayoutObject(), new Newtonsoft.Json.JsonSerializerSettings { ContractResolver = new ElementListContractResolver_Flat() });
+			Assert.Equal(JTokenType.Null, JObject.Parse(json)["isNonPrinting"].Type);
+		}
+
+		[Fact]
+		public void ACssScanWithoutTheEndTagFindsNothing()
+		{
+			Assert.Equal("", FMLL_CSSScanner.scanString("self { color: red", "{", "}"));
+		}
 	}
 }

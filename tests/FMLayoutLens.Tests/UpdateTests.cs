@@ -40,6 +40,10 @@ namespace FMLayoutLens.Tests
 			Assert.Contains("(404)", Page.Argument(Page.Call("installMessageReceived"), 1));
 
 			Page.Clear();
+			StartTests.Post(viewController, "{\"action\":\"versionDownload\",\"parameters\":\"http://127.0.0.1:8631/\"}");
+			Assert.Contains("WebClient request", Page.Argument(Page.Call("installMessageReceived"), 1));
+
+			Page.Clear();
 			StartTests.Post(viewController, "{\"action\":\"versionDownload\",\"parameters\":\"" + kNewerInstaller + "\"}");
 			Assert.Equal("installMessageReceived('" + kNewerInstaller + "', 'SUCCESS')", Page.Call("installMessageReceived"));
 			Assert.Contains("installProgressUpdate('" + kNewerInstaller + "',100)", Page.Lines());
