@@ -117,10 +117,8 @@ namespace FMLayoutLens
 		}
 
 		public void VersionDownloadProgressUpdate(string url, double pct) {
-			// pct is inserted with the current culture's number format. In a culture that uses a
-			// comma as the decimal separator, 12.5 becomes 12,5, and the page then receives two
-			// arguments.
-			string javascriptQuery = string.Format ("installProgressUpdate('{0}',{1})", escapeForScript(url), pct);
+			// pct is written with a decimal point whatever the current culture.
+			string javascriptQuery = string.Format (System.Globalization.CultureInfo.InvariantCulture, "installProgressUpdate('{0}',{1})", escapeForScript(url), pct);
 			actuallyBroadcast (javascriptQuery);
 		}
 

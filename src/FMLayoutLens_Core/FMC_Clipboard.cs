@@ -23,7 +23,9 @@ namespace FMLayoutLens_Core
             // Checking the type list first means a missing format yields null instead of reading
             // absent data. StreamReader assumes UTF-8 unless a byte order mark says otherwise.
             if (InterrogateClipboardTypes().Contains(targetFormat)) {
-                return (new StreamReader(generalPasteboard.GetDataForType(targetFormat).AsStream())).ReadToEnd();
+                using (var reader = new StreamReader(generalPasteboard.GetDataForType(targetFormat).AsStream())) {
+                    return reader.ReadToEnd();
+                }
             } else {
                 return null;
             }

@@ -248,7 +248,7 @@ namespace FMLayoutLens_Core {
 
 				if (kWRITE_IMAGES_TO_DESKTOP && RuntimeInformation.IsOSPlatform(OSPlatform.OSX)) {
 					ClipboardCache.List_Flat.ForEach (obj => {
-						if (obj.svg != null) {
+						if (obj.svg_LabelWithIcon != null) {
 							FMC_Toolbox.WriteStringToFile (obj.svg_LabelWithIcon, obj.id + ".svg", "SVGs_Label");
 						}
 					});
